@@ -31,20 +31,17 @@ namespace JigsawPuzzle
                 DirectoryInfo d = new DirectoryInfo(targetFolder);
                 foreach (FileInfo f in d.GetFiles())
                 {
-                    // Only the extension decides; a file that fails to load is skipped by the null
-                    // check below.
+                    // Only the extension decides; a file that fails to load, or lacks its image or
+                    // pieces element, is skipped by the null check below.
                     if (f.Extension.ToLower() == ".egd")
                     {
                         // Load decrypts and deserializes the whole file, so each summary costs a
                         // full read of its game.
                         ExportedGameData egd = ExportedGameDataAccess.Load(f.FullName);
-                        if (egd != null)
+                        if ((egd != null) && (egd.imageInfo != null) && (egd.pieceList != null) && (egd.pieceList.pieces != null))
                         {
                             ExportedGameDataSummary exportedGameDataSummary = new ExportedGameDataSummary();
                             exportedGameDataSummary.fileFullname = f.FullName;
-                            // Assumes a loaded game has image and pieces elements; if one is
-                            // missing, the exception ends the whole scan and batches not yet sent
-                            // are dropped.
                             exportedGameDataSummary.imagePath = egd.imageInfo.path;
                             exportedGameDataSummary.imageSize = new Size(egd.imageInfo.width, egd.imageInfo.height);
                             exportedGameDataSummary.exportedDate = egd.exported_date;

@@ -153,8 +153,8 @@ namespace JigsawPuzzle
                 else if (newScale > scaleMax) newScale = scaleMax;
 
                 // 以前の基準位置を変倍後のスケールに合わせて座標変換
-                double originX = (prevCanvasBaseSize.Width == 0) ? (canvasPlayArea.Width / 2) : (((prevCanvasBaseSize.Width / 2) - matrix.OffsetX) / scale) * newScale;
-                double originY = (prevCanvasBaseSize.Height == 0) ? (canvasPlayArea.Height / 2) : (((prevCanvasBaseSize.Height / 2) - matrix.OffsetY) / scale) * newScale;
+                double originX = (prevCanvasBaseSize.Width == 0) ? (canvasPlayArea.Width / 2 * newScale) : (((prevCanvasBaseSize.Width / 2) - matrix.OffsetX) / scale) * newScale;
+                double originY = (prevCanvasBaseSize.Height == 0) ? (canvasPlayArea.Height / 2 * newScale) : (((prevCanvasBaseSize.Height / 2) - matrix.OffsetY) / scale) * newScale;
                 AjustPositionAfterScaling(newScale, new Point(originX, originY));
                 prevCanvasBaseSize.Width = e.NewSize.Width;
                 prevCanvasBaseSize.Height = e.NewSize.Height;
@@ -364,7 +364,7 @@ namespace JigsawPuzzle
 
                     // The chosen value is removed from the list, so no two pieces start with the
                     // same z-index.
-                    int zIndexIdx = random.Next(0, zIndexList.Count - 1);
+                    int zIndexIdx = random.Next(0, zIndexList.Count);
                     puzzlePiece.SetValue(Panel.ZIndexProperty, zIndexList[zIndexIdx]);
                     zIndexList.RemoveAt(zIndexIdx);
                     canvasPlayArea.Children.Add(puzzlePiece);
@@ -946,7 +946,7 @@ namespace JigsawPuzzle
             // The ring is only made hidden after the fade, so it stays visible while it fades out.
             rotationRing.Visibility = System.Windows.Visibility.Hidden;
             PuzzlePiece p = (PuzzlePiece)rotationRing.Tag;
-            if ((int)p.GetValue(Panel.ZIndexProperty) < 0) ((PuzzlePiece)rotationRing.Tag).SetValue(Panel.ZIndexProperty, currentPuzzleProperty.pieceList.Count);
+            if ((int)p.GetValue(Panel.ZIndexProperty) > 0) ((PuzzlePiece)rotationRing.Tag).SetValue(Panel.ZIndexProperty, currentPuzzleProperty.pieceList.Count);
         }
 
 

@@ -182,7 +182,7 @@ namespace JigsawPuzzle
             try
             {
                 BitmapImage image;
-                if (string.Compare(fileInfo.Extension, ".jpz") == 0)
+                if (string.Compare(fileInfo.Extension, ".jpz", true) == 0)
                 {
                     image = DecryptFile(filename, decodePixel);
                 }
