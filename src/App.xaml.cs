@@ -6,17 +6,17 @@ namespace JigsawPuzzle
     {
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            string path = null;
-            string keyName = null;
-            string keyValue = null;
+            string imageFolder = null;
+            string bgmFolder = null;
+            string bgmFile = null;
             if (e.Args.Length > 0)
-                path = e.Args[0];
+                imageFolder = e.Args[0];
             if (e.Args.Length > 1)
-                keyName = e.Args[1];
+                bgmFolder = e.Args[1];
             if (e.Args.Length > 2)
-                keyValue = e.Args[2];
+                bgmFile = e.Args[2];
 
-            MainWindow window = new MainWindow(path, keyName, keyValue);
+            MainWindow window = new MainWindow(imageFolder, bgmFolder, bgmFile);
             this.MainWindow = window;
             window.Show();
         }

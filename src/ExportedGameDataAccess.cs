@@ -7,14 +7,14 @@ using System.Diagnostics;
 namespace JigsawPuzzle
 {
     /// <summary>
-    /// Writes and reads saved games as XML serialized to memory and then encrypted with the key sx.
+    /// Writes and reads saved games as XML serialized to memory and then encrypted with keyString.
     /// </summary>
     static class ExportedGameDataAccess
     {
         /// <summary>
         /// Save and Load must use the same key, or existing files no longer decrypt.
         /// </summary>
-        const string sx = "KEY_PLACEHOLDER_24CHARSX";
+        const string keyString = "KEY_PLACEHOLDER_24CHARSX";
 
         internal static bool Save(ExportedGameData exportedGameData, string folder)
         {
@@ -39,7 +39,7 @@ namespace JigsawPuzzle
 
                     // The whole XML is encrypted in memory and written in one call; nothing is
                     // written before encryption succeeds.
-                    byte[] encryptedData = Utility.Encryption(sx, ms.ToArray());
+                    byte[] encryptedData = Utility.Encryption(keyString, ms.ToArray());
                     using (FileStream sw = new FileStream(folder + "\\" + filename, FileMode.Create))
                     {
                         sw.Write(encryptedData, 0, encryptedData.Length);
@@ -68,7 +68,7 @@ namespace JigsawPuzzle
                     // Reads the whole file into one buffer; the cast to int limits files to under
                     // 2 GB.
                     sr.Read(encryptedData, 0, (int)sr.Length);
-                    using (MemoryStream ms = new MemoryStream(Utility.Decryption(sx, encryptedData)))
+                    using (MemoryStream ms = new MemoryStream(Utility.Decryption(keyString, encryptedData)))
                     { 
                         XmlSerializer xs = new XmlSerializer(typeof(ExportedGameData));   
                         exportedGameData = (ExportedGameData)xs.Deserialize(ms);

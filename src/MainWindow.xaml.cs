@@ -238,7 +238,7 @@ namespace JigsawPuzzle
         }
 
         // パズルを新規作成
-        private void CreatePuzzle(String imageFilename, double pieceSizex, bool rotatable)
+        private void CreatePuzzle(String imageFilename, double pieceSize, bool rotatable)
         {
             // Clearing also removes the old rotation ring. PuzzleStart adds a new one after the
             // pieces.
@@ -261,8 +261,8 @@ namespace JigsawPuzzle
 
             // After leaving 20 on each side, only whole pieces fit. For example, (1000 - 40) / 50
             // = 19.2 gives 19 columns, and (750 - 40) / 50 = 14.2 gives 14 rows.
-            int horizontalPieceCount = (int)Math.Floor((imageWidth - WORK_SAPCE_PADDLING * 2) / pieceSizex);
-            int verticalPieceCount = (int)Math.Floor((imageHeight - WORK_SAPCE_PADDLING * 2) / pieceSizex);
+            int horizontalPieceCount = (int)Math.Floor((imageWidth - WORK_SAPCE_PADDLING * 2) / pieceSize);
+            int verticalPieceCount = (int)Math.Floor((imageHeight - WORK_SAPCE_PADDLING * 2) / pieceSize);
 
             // A very narrow or small image yields zero rows or columns. The message reaches the
             // player through puzzleConfiguration_NewPuzzleSelected and ShowInitialError.
@@ -270,13 +270,13 @@ namespace JigsawPuzzle
 
             // Centers the cut grid inside the scaled image. For example, (1000 - 19 * 50) / 2 =
             // 25.
-            double startx = (imageWidth - pieceSizex * horizontalPieceCount) / 2;
-            double starty = (imageHeight - pieceSizex * verticalPieceCount) / 2;
+            double startx = (imageWidth - pieceSize * horizontalPieceCount) / 2;
+            double starty = (imageHeight - pieceSize * verticalPieceCount) / 2;
 
             // 各ピースの形状を作成
             List<BezierParam> horizontalParamList;
             List<BezierParam> verticalParamList;
-            Utility.CreateBezierParam(horizontalPieceCount, verticalPieceCount, pieceSizex, out horizontalParamList, out verticalParamList);
+            Utility.CreateBezierParam(horizontalPieceCount, verticalPieceCount, pieceSize, out horizontalParamList, out verticalParamList);
 
             // 画像と枠設定
             ImageDrawing imageDrawing = new ImageDrawing(image, new Rect(0, 0, imageWidth, imageHeight));
@@ -303,8 +303,8 @@ namespace JigsawPuzzle
             canvasPlayArea.Children.Add(rectangle);
 
             rectangle = new Rectangle();
-            rectangle.Width = pieceSizex * horizontalPieceCount;
-            rectangle.Height = pieceSizex * verticalPieceCount;
+            rectangle.Width = pieceSize * horizontalPieceCount;
+            rectangle.Height = pieceSize * verticalPieceCount;
             rectangle.SetValue(Canvas.LeftProperty, (canvasPlayArea.Width - imageWidth) / 2 + startx);
             rectangle.SetValue(Canvas.TopProperty, (canvasPlayArea.Height - imageHeight) / 2 + starty);
             rectangle.Fill = new SolidColorBrush(Color.FromArgb(0xB4, 0xFF, 0xFF, 0xFF));
@@ -318,7 +318,7 @@ namespace JigsawPuzzle
             {
                 // There are one fewer inner seams than rows. Each seam is drawn with the same
                 // curves that cut the pieces.
-                Path pathBack = Utility.CreateBackgroundHorizontalPath(row, pieceSizex, horizontalPieceCount, verticalPieceCount, horizontalParamList);
+                Path pathBack = Utility.CreateBackgroundHorizontalPath(row, pieceSize, horizontalPieceCount, verticalPieceCount, horizontalParamList);
                 pathBack.Stroke = Brushes.Gray;
                 pathBack.StrokeThickness = 1;
                 pathBack.SetValue(Canvas.LeftProperty, (canvasPlayArea.Width - imageWidth) / 2 + startx);
@@ -330,7 +330,7 @@ namespace JigsawPuzzle
             // Vertical seams follow the same rule as rows, one fewer than the columns.
             for (int column = 0; column < (horizontalPieceCount - 1); column++)
             {
-                Path pathBack = Utility.CreateBackgroundVerticalPath(column, pieceSizex, horizontalPieceCount, verticalPieceCount, verticalParamList);
+                Path pathBack = Utility.CreateBackgroundVerticalPath(column, pieceSize, horizontalPieceCount, verticalPieceCount, verticalParamList);
                 pathBack.Stroke = Brushes.Gray;
                 pathBack.StrokeThickness = 1;
                 pathBack.SetValue(Canvas.LeftProperty, (canvasPlayArea.Width - imageWidth) / 2 + startx);
@@ -353,12 +353,12 @@ namespace JigsawPuzzle
             {
                 for (int column = 0; column < horizontalPieceCount; ++column)
                 {
-                    PuzzlePiece puzzlePiece = new PuzzlePiece(column, row, pieceSizex, horizontalPieceCount, verticalPieceCount, horizontalParamList, verticalParamList, imageDrawing, startx, starty);
+                    PuzzlePiece puzzlePiece = new PuzzlePiece(column, row, pieceSize, horizontalPieceCount, verticalPieceCount, horizontalParamList, verticalParamList, imageDrawing, startx, starty);
                     SetPuzzlePieceEventHandler(puzzlePiece);
                     // A piece element's Left/Top sits half a piece size up and to the left of its
                     // cell corner. For example, column 2 with a piece size of 50, picture left 300
                     // and startx 25 gives 300 + 25 + 100 - 25 = 400.
-                    puzzlePiece.SolvedPos = new Point((canvasPlayArea.Width - imageWidth) / 2 + startx + pieceSizex * column - pieceSizex / 2, (canvasPlayArea.Height - imageHeight) / 2 + pieceSizex * row + starty - pieceSizex / 2);
+                    puzzlePiece.SolvedPos = new Point((canvasPlayArea.Width - imageWidth) / 2 + startx + pieceSize * column - pieceSize / 2, (canvasPlayArea.Height - imageHeight) / 2 + pieceSize * row + starty - pieceSize / 2);
                     puzzlePiece.SetValue(Canvas.TopProperty, puzzlePiece.SolvedPos.Y);
                     puzzlePiece.SetValue(Canvas.LeftProperty, puzzlePiece.SolvedPos.X);
 
@@ -380,7 +380,7 @@ namespace JigsawPuzzle
             puzzleProperty.verticalParamList = verticalParamList;
             puzzleProperty.imagePath = imageFilename;
             puzzleProperty.imageSize = new Size(image.Width, image.Height);
-            puzzleProperty.pieceSize = pieceSizex;
+            puzzleProperty.pieceSize = pieceSize;
             puzzleProperty.pieceList = puzzlePieceList;
             puzzleProperty.solvedPieceCount = 0;
             puzzleProperty.puzzleWidth = imageWidth;

@@ -47,9 +47,9 @@ namespace JigsawPuzzle
     static class SavedGameStatusAccess
     {
         /// <summary>
-        /// Save and Load must use the same sx, or saved files can't be read back.
+        /// Save and Load must use the same keyString, or saved files can't be read back.
         /// </summary>
-        const string sx = "PLACEHOLDER_KEY_24_CHARS";
+        const string keyString = "PLACEHOLDER_KEY_24_CHARS";
         const string filename = "JigsawPuzzle.cfg";
 
         internal static bool Save(SavedGameStatus savedGameStatus, string folder)
@@ -70,11 +70,11 @@ namespace JigsawPuzzle
                     XmlSerializer serializer = new XmlSerializer(typeof(SavedGameStatus));
                     serializer.Serialize(memoryStream, savedGameStatus);
 
-                    byte[] byPlain = Utility.Encryption(sx, memoryStream.ToArray());
+                    byte[] encryptedData = Utility.Encryption(keyString, memoryStream.ToArray());
 
                     using (FileStream stream = new FileStream(folder + @"\" + filename, FileMode.Create))
                     {
-                        stream.Write(byPlain, 0, byPlain.Length);
+                        stream.Write(encryptedData, 0, encryptedData.Length);
                     }
                 }
 
@@ -97,10 +97,10 @@ namespace JigsawPuzzle
 
                 using (FileStream stream = new FileStream(folder + @"\" + filename, FileMode.Open))
                 {
-                    byte[] byEncrypt = new byte[stream.Length];
-                    stream.Read(byEncrypt, 0, (int)stream.Length);
+                    byte[] encryptedData = new byte[stream.Length];
+                    stream.Read(encryptedData, 0, (int)stream.Length);
 
-                    using (MemoryStream memoryStream = new MemoryStream(Utility.Decryption(sx, byEncrypt)))
+                    using (MemoryStream memoryStream = new MemoryStream(Utility.Decryption(keyString, encryptedData)))
                     {
                         XmlSerializer serializer = new XmlSerializer(typeof(SavedGameStatus));
                         savedGameStatus = serializer.Deserialize(memoryStream) as SavedGameStatus;

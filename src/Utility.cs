@@ -134,9 +134,9 @@ namespace JigsawPuzzle
             path.Data = streamGeometry;
             return path;
         }
-        public static byte[] Encryption(string sx, byte[] data)
+        public static byte[] Encryption(string keyString, byte[] data)
         {
-            byte[] key = Encoding.UTF8.GetBytes(sx);
+            byte[] key = Encoding.UTF8.GetBytes(keyString);
 
             TripleDESCryptoServiceProvider DES = new TripleDESCryptoServiceProvider();
             MemoryStream stream = new MemoryStream();
@@ -154,9 +154,9 @@ namespace JigsawPuzzle
 
             return Output;
         }
-        public static byte[] Decryption(string sx, byte[] data)
+        public static byte[] Decryption(string keyString, byte[] data)
         {
-            byte[] key = Encoding.UTF8.GetBytes(sx);
+            byte[] key = Encoding.UTF8.GetBytes(keyString);
             TripleDESCryptoServiceProvider DES = new TripleDESCryptoServiceProvider();
 
             // 메모리 스트림을 초기화한다.
@@ -209,14 +209,14 @@ namespace JigsawPuzzle
 
         private static BitmapImage DecryptFile(string filename, int decodePixel)
         {
-            string sx = "JPZ_DECRYPTION_KEY_PLACEHOLDER";
+            string keyString = "JPZ_DECRYPTION_KEY_PLACEHOLDER";
 
-            int odp;
+            int readCount;
             byte[] buffer = new byte[8192];
             using (FileStream src = new FileStream(filename, FileMode.Open))
             {
                 SHA256CryptoServiceProvider sha = new SHA256CryptoServiceProvider();
-                byte[] key = sha.ComputeHash(Encoding.UTF8.GetBytes(sx));
+                byte[] key = sha.ComputeHash(Encoding.UTF8.GetBytes(keyString));
 
                 byte[] iv = new byte[16];
                 src.Read(iv, 0, 16);
@@ -236,9 +236,9 @@ namespace JigsawPuzzle
 
                         using (MemoryStream dest = new MemoryStream())
                         {
-                            while ((odp = decompressor.Read(buffer, 0, 8192)) > 0)
+                            while ((readCount = decompressor.Read(buffer, 0, 8192)) > 0)
                             {
-                                dest.Write(buffer, 0, odp);
+                                dest.Write(buffer, 0, readCount);
                             }
                             dest.Seek(0, SeekOrigin.Begin);
 
