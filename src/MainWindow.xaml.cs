@@ -946,7 +946,7 @@ namespace JigsawPuzzle
             // The ring is only made hidden after the fade, so it stays visible while it fades out.
             rotationRing.Visibility = System.Windows.Visibility.Hidden;
             PuzzlePiece p = (PuzzlePiece)rotationRing.Tag;
-            if ((int)p.GetValue(Panel.ZIndexProperty) > 0) ((PuzzlePiece)rotationRing.Tag).SetValue(Panel.ZIndexProperty, currentPuzzleProperty.pieceList.Count);
+            if ((int)p.GetValue(Panel.ZIndexProperty) > 0) p.SetValue(Panel.ZIndexProperty, currentPuzzleProperty.pieceList.Count);
         }
 
 
@@ -1459,7 +1459,7 @@ namespace JigsawPuzzle
                         // y is drawn from 0 to twice the padding (600). Values above the padding
                         // are moved into the strip at the bottom of the play area.
                         y = random.NextDouble() * PlayAreaEdgePadding * 2;
-                        if (y > PlayAreaEdgePadding) y = canvasPlayArea.ActualHeight - 600 + y;
+                        if (y > PlayAreaEdgePadding) y = canvasPlayArea.ActualHeight - PlayAreaEdgePadding * 2 + y;
                     }
                     else
                     {

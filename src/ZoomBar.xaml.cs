@@ -30,7 +30,7 @@ namespace JigsawPuzzle
             else if (ratio > 20.0)
                 value = 400.0;
             else
-                value = ratio * 20.0;
+                value = ratio * MeterGap;
 
             canvasGrab.SetValue(Canvas.TopProperty, (424.0 - value));
         }
@@ -55,7 +55,7 @@ namespace JigsawPuzzle
                 else if (grabbedPosY > 424.0)
                     grabbedPosY = 424.0;
 
-                double scale = (424.0 - grabbedPosY) / 20;
+                double scale = (424.0 - grabbedPosY) / MeterGap;
 
                 if (ZoomChanged != null)
                     ZoomChanged(scale);
