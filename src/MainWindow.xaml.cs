@@ -1218,8 +1218,7 @@ namespace JigsawPuzzle
                     // 領域が縮小されているとピースの移動量も変わるため、それを補正する
                     double ratio = ((MatrixTransform)canvasPlayArea.RenderTransform).Matrix.M11;
                     // The translation is accumulated and applied to the position at touch-down,
-                    // not to the current position. The code's own comment explains the division by
-                    // the scale.
+                    // not to the current position.
                     operateInfo.AddTranslation(delta.Translation.X / ratio, delta.Translation.Y / ratio);
                     // When the puzzle is not rotatable the angle is forced to 0, so a twist
                     // gesture cannot turn the piece.

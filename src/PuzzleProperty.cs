@@ -42,7 +42,7 @@ namespace JigsawPuzzle
     class ExportedGameDataSummary
     {
         /// <summary>
-        /// Starts as true for every summary built in the shown code.
+        /// Starts as true for every summary.
         /// </summary>
         public bool available = true;
         
@@ -86,7 +86,7 @@ namespace JigsawPuzzle
     { 
         public PuzzlePiece puzzlePiece;
         /// <summary>
-        /// Stored as given with the piece; nothing here reads or updates it.
+        /// Environment.TickCount of the last touch on puzzlePiece, used to spot a double tap.
         /// </summary>
         public int tickcount;
     }
